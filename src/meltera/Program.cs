@@ -139,6 +139,7 @@ namespace SaveWork
             value = value.ToLowerInvariant();
 
             //Remove all accents
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             byte[] bytes = Encoding.GetEncoding("Cyrillic").GetBytes(value);
             value = Encoding.ASCII.GetString(bytes);
 
