@@ -22,6 +22,7 @@ public class SaveWorkJobTests
         File.WriteAllText(Path.Combine(js, mine + ".zip"), "oud");
         File.WriteAllText(Path.Combine(html, mine + ".html"), "<p>hoi</p>");
         string date = DateTime.Now.ToString("yyyyMMdd");
+        string jsZip = $"CoderDojo.JavaScript.{date}.zip", htmlZip = $"CoderDojo.HTML.{date}.zip";
         string uploads = null;
         try
         {
@@ -44,13 +45,13 @@ public class SaveWorkJobTests
             Assert.Contains("https://code.dojo-uploads.example/" + code + "\n", output);
             uploads = "/tmp/dojo-ftp/projecten/" + code;
 
-            using (var zip = ZipFile.OpenRead(Path.Combine(uploads, $"CoderDojo.JavaScript.{date}.zip")))
+            using (var zip = ZipFile.OpenRead(Path.Combine(uploads, jsZip)))
             {
                 var names = zip.Entries.Select(e => e.FullName).ToList();
                 Assert.Contains(mine + "/game.js", names);
                 Assert.DoesNotContain(mine + ".zip", names);
             }
-            using (var zip = ZipFile.OpenRead(Path.Combine(uploads, $"CoderDojo.HTML.{date}.zip")))
+            using (var zip = ZipFile.OpenRead(Path.Combine(uploads, htmlZip)))
             {
                 Assert.Contains(mine + ".html", zip.Entries.Select(e => e.FullName));
             }
@@ -63,8 +64,8 @@ public class SaveWorkJobTests
             File.Delete(Path.Combine(html, mine + ".html"));
             if (madeJs) Directory.Delete(js, true);
             if (madeHtml) Directory.Delete(html, true);
-            File.Delete(Path.Combine(Path.GetTempPath(), $"CoderDojo.JavaScript.{date}.zip"));
-            File.Delete(Path.Combine(Path.GetTempPath(), $"CoderDojo.HTML.{date}.zip"));
+            File.Delete(Path.Combine(Path.GetTempPath(), jsZip));
+            File.Delete(Path.Combine(Path.GetTempPath(), htmlZip));
         }
     }
 }
